@@ -77,8 +77,8 @@ public class PianiManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Fades the volume to targetVolume over duration seconds, then always stops the source,
-    /// including when it is used on background music.
+    /// Fades the volume to targetVolume over duration seconds, then stops the source only when it
+    /// faded to zero, so background music lowered or raised by a fade keeps playing.
     /// </summary>
     public IEnumerator FadeOutCoroutine(AudioSource source, float duration, float targetVolume= 0)
     {
@@ -93,6 +93,9 @@ public class PianiManager : MonoBehaviour
             yield return true;
             timer += Time.deltaTime;
         }
-        source.Stop();
+        if (targetVolume == 0)
+        {
+            source.Stop();
+        }
     }
 }
