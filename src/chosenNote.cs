@@ -20,8 +20,7 @@ public class chosenNote : IComparable<chosenNote>
 
 
     /// <summary>
-    /// Returns 1 for a null other; otherwise returns this note's own value without looking at
-    /// other.
+    /// Orders notes by pitch; a null other sorts first, so this note compares greater (1).
     /// </summary>
     public int CompareTo(chosenNote other)
     {
@@ -31,7 +30,7 @@ public class chosenNote : IComparable<chosenNote>
         }
         else
         {
-            return note;    
+            return note.CompareTo(other.note);
         }
 
     }
