@@ -144,11 +144,6 @@ namespace UnityEngine
             return component;
         }
 
-        public T AddComponent<T>() where T : Component
-        {
-            return (T)AddComponent(typeof(T));
-        }
-
         public T GetComponent<T>()
         {
             return components.OfType<T>().FirstOrDefault();
@@ -197,7 +192,7 @@ namespace UnityEngine
         public Vector3 localPosition;
         public Quaternion localRotation = Quaternion.identity;
 
-        public Transform parent { get { return parentTransform; } set { SetParent(value); } }
+        public Transform parent { get { return parentTransform; } }
 
         public void SetParent(Transform value)
         {
@@ -215,7 +210,6 @@ namespace UnityEngine
     public struct Rect
     {
         public float width;
-        public float height;
     }
 
     public class RectOffset
