@@ -278,7 +278,7 @@ namespace UnityEngine
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             Input.NextFrame();
-            GameObject.all.ToList().ForEach(Wake);
+            Wake(Behaviours().ToList());
             foreach (var b in Behaviours().Where(b => b.awake && !b.started && Active(b)))
             {
                 b.started = true;
@@ -301,7 +301,12 @@ namespace UnityEngine
         /// <summary>Calls Awake on the object's components, and its children's, that are active and not yet awake.</summary>
         internal static void Wake(GameObject g)
         {
-            foreach (var b in Component.Tree(g).SelectMany(o => o.components).OfType<MonoBehaviour>().ToList())
+            Wake(Component.Tree(g).SelectMany(o => o.components).OfType<MonoBehaviour>().ToList());
+        }
+
+        private static void Wake(List<MonoBehaviour> behaviours)
+        {
+            foreach (var b in behaviours)
             {
                 if (!b.awake && Active(b))
                 {
