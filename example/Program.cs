@@ -146,16 +146,14 @@ public static class Game
         for (int frame = 1; !Application.quitRequested && !(inputEnded && typed.IsEmpty); frame++)
         {
             while (typed.TryDequeue(out var chord)) releases.Add((Time.time + ChordLength, Press(chord)));
-            releases.RemoveAll(r => r.time <= Time.time && Release(r.release));
+            foreach (var due in releases.Where(r => r.time <= Time.time).ToList())
+            {
+                due.release();
+                releases.Remove(due);
+            }
             Player.Frame(FrameTime);
             var ahead = frame * FrameTime - clock.Elapsed.TotalSeconds;
             if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
         }
-    }
-
-    private static bool Release(Action release)
-    {
-        release();
-        return true;
     }
 }
