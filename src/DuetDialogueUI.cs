@@ -356,6 +356,8 @@ public class DuetDialogueUI : DialogueUIBehaviour
     public System.Collections.IEnumerator PlayedAnyKeyCoroutine()
     {
         waitingForOptionSelection = false;
+        // Cleared at once, so keys played during the hide animation start no second completion.
+        waitingForSimultanousInput = 0;
         inputs.ClearChoice();
 
         yield return StartCoroutine(uIController.AnimatePromptCoroutine(false));      
@@ -364,7 +366,6 @@ public class DuetDialogueUI : DialogueUIBehaviour
         // Resumes only after the prompt's hide animation has finished.
         onInputRequestComplet?.Invoke();
         onInputRequestComplet = null;
-        waitingForSimultanousInput = 0;
    }
 
     public System.Collections.IEnumerator SelectOptionCoroutine(int index)

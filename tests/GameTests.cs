@@ -142,10 +142,17 @@ public class GameTests
     [Fact]
     public void TwoKeyPromptWaitsForTwoHeldKeys()
     {
-        Start(Menu("<<play_two_key>>\nP1: done"));
+        Start(Menu("<<play_any_key>>\n<<play_two_key>>\nP1: done"));
         Run(1);
         Assert.Contains(Option + "Title: Press any key", Shown);
+        // A second key while the any-key prompt hides must not also answer the two-key prompt.
         var releaseQ = Game.Press("q");
+        Run(0.1f);
+        Play("w");
+        releaseQ();
+        Run(2);
+        Assert.DoesNotContain(Left + "done", Shown);
+        releaseQ = Game.Press("q");
         Run(2);
         Assert.DoesNotContain(Left + "done", Shown);
         var releaseW = Game.Press("w");
