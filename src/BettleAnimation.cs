@@ -103,7 +103,13 @@ public class BettleAnimation : MonoBehaviour
 
     private void BreakTheStructure()
     {
-        structuctData = new List<PositionAndRotation>();
+        // The authored poses are captured once, so breaking a partly scattered beetle again keeps
+        // them as the targets.
+        bool captured = structuctData != null && structuctData.Count == bettlePart.Count;
+        if (!captured)
+        {
+            structuctData = new List<PositionAndRotation>();
+        }
         for (int i = 0; i < bettlePart.Count; i++)
         {
             Transform t = bettlePart[i];
@@ -114,7 +120,10 @@ public class BettleAnimation : MonoBehaviour
             // be the random pose.
             t.localPosition = UnityEngine.Random.insideUnitSphere * 10f;
             t.localRotation = Quaternion.LookRotation(UnityEngine.Random.onUnitSphere);
-            structuctData.Add(pr);
+            if (!captured)
+            {
+                structuctData.Add(pr);
+            }
         }
         animationIndex = 0;
     }

@@ -194,9 +194,12 @@ public class GameTests
         Assert.Equal(3, home());
         Run(2);
         Assert.Equal(12, home());
-        // Replayed once the beetle is whole, the reconstruction scatters it again first.
+        // Replayed, the reconstruction scatters it again first; replayed while parts are still
+        // scattered, it brings them to their authored poses all the same.
         beetle.StartCoroutine(beetle.AnimateFullReconstruction());
         Assert.Equal(0, home());
+        Run(1);
+        beetle.StartCoroutine(beetle.AnimateFullReconstruction());
         Run(7);
         Assert.Equal(12, home());
 
