@@ -22,6 +22,10 @@ public class PianiManager : MonoBehaviour
     /// </summary>
     public float Delay=-0.1f;
     public float fadeOutDuration = 1f;
+    /// <summary>
+    /// The fade started by each source's last release; pressing the key again stops it.
+    /// </summary>
+    private readonly Dictionary<AudioSource, IEnumerator> fadeOuts = new Dictionary<AudioSource, IEnumerator>();
 
     // Start is called before the first frame update
     void Start()
@@ -40,6 +44,10 @@ public class PianiManager : MonoBehaviour
         var s = GetSource(noteName);
         if (s)
         {
+            if (fadeOuts.TryGetValue(s, out var fadeOut))
+            {
+                StopCoroutine(fadeOut);
+            }
             s.Play();
             // Volume is reset because an earlier fade may have lowered it.
             s.volume = 1;
@@ -72,6 +80,7 @@ public class PianiManager : MonoBehaviour
         if (source)
         {
             IEnumerator fadeOutCoroutine = FadeOutCoroutine(source, fadeOutDuration);
+            fadeOuts[source] = fadeOutCoroutine;
             StartCoroutine(fadeOutCoroutine);
         }
     }

@@ -227,6 +227,11 @@ namespace UnityEngine
         {
             return Player.StartRoutine(this, routine);
         }
+
+        public void StopCoroutine(IEnumerator routine)
+        {
+            Player.StopRoutine(this, routine);
+        }
     }
 
     public class ContextMenuAttribute : Attribute
@@ -291,7 +296,7 @@ namespace UnityEngine
             foreach (var routine in routines.ToList())
             {
                 if (!Active(routine.owner)) routine.done = true;
-                else if (Time.frameCount > routine.frame && Time.time >= routine.until && (routine.waitFor == null || routine.waitFor.done)) Run(routine);
+                else if (!routine.done && Time.frameCount > routine.frame && Time.time >= routine.until && (routine.waitFor == null || routine.waitFor.done)) Run(routine);
             }
             routines.RemoveAll(r => r.done);
             SceneManagement.SceneManager.LoadRequested();
@@ -323,6 +328,15 @@ namespace UnityEngine
             Run(coroutine);
             if (!coroutine.done) routines.Add(coroutine);
             return coroutine;
+        }
+
+        /// <summary>Ends the owner's coroutine that was started with this enumerator.</summary>
+        internal static void StopRoutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            foreach (var running in routines.Where(r => r.owner == owner && r.stack.Last() == routine))
+            {
+                running.done = true;
+            }
         }
 
         private static IEnumerable<MonoBehaviour> Behaviours()

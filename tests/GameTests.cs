@@ -135,7 +135,13 @@ public class GameTests
         Run(0.5f);
         var note = Object.FindObjectOfType<PianiManager>().GetSource("E");
         Assert.InRange(note.volume, 0.01f, 0.9f);
+        // Pressed again while it fades, the note plays on at full volume.
+        release = Game.Press("e");
         Run(1);
+        Assert.True(note.isPlaying);
+        Assert.Equal(1, note.volume);
+        release();
+        Run(1.5f);
         Assert.Contains("Piano/NoteE: stop", Shown);
     }
 
