@@ -9,7 +9,7 @@ public class PianoIconController : MonoBehaviour
     {
         // Icons are indexed from MIDI note 48, the lowest note in the mapping.
         int index = noteId - 48;
-        if (notesIcons.Length > index)
+        if (index >= 0 && notesIcons.Length > index)
         {
             var note = notesIcons[index];
             if (note == null)

@@ -119,6 +119,7 @@ public class GameTests
         Assert.Contains(Option + "Title: next", Shown);
         var entry = Object.FindObjectOfType<DialogueOptionUIComponents>();
         Assert.Equal("", entry.keyClueText.text);
+        entry.pianoIcon.ShowNote(47);
         var lit = entry.pianoIcon.notesIcons.Select((icon, i) => icon.GetComponent<Image>().color.Equals(Color.red) ? i + 48 : 0);
         Assert.Equal(new[] { 61, 62 }, lit.Where(note => note != 0));
     }
