@@ -83,6 +83,10 @@ public class TextPromptComponents : UIBehaviour, ILayoutElement
             yield return null;
             timer += Time.deltaTime;
         }
+        // The loop ends short of 1, so the placeholder's full height and alpha are set last.
+        this.computedHeight = textComponentBack.preferredHeight + padding.top + padding.bottom;
+        textComponentBack.alpha = 1;
+        LayoutRebuilder.MarkLayoutForRebuild(transform.parent as RectTransform);
     }
     public IEnumerator Animate()
     {
@@ -100,5 +104,9 @@ public class TextPromptComponents : UIBehaviour, ILayoutElement
             yield return null;
             timer += Time.deltaTime;
         }
+        // Ends showing only the real text, at its full height.
+        this.interpolation = 1;
+        InterpolateCanvas();
+        LayoutRebuilder.MarkLayoutForRebuild(transform.parent as RectTransform);
     }
 }
