@@ -102,6 +102,7 @@ public class PianiManager : MonoBehaviour
             yield return true;
             timer += Time.deltaTime;
         }
+        source.volume = targetVolume;
         if (targetVolume == 0)
         {
             source.Stop();
