@@ -19,7 +19,7 @@ public class BettleAnimation : MonoBehaviour
     /// Filled by BreakTheStructure with each part's authored pose, in the same order as bettlePart;
     /// index i here belongs to bettlePart[i].
     /// </summary>
-    public List<PositionAndRotation> structuctData;
+    public List<PositionAndRotation> structureData;
     /// <summary>
     /// Index of the next part AnimateNextPart will send home; reset to 0 whenever the structure is
     /// broken again.
@@ -80,7 +80,7 @@ public class BettleAnimation : MonoBehaviour
         if (bettlePart.Count > i)
         {
             Transform t = bettlePart[i];
-            PositionAndRotation target = structuctData[i];
+            PositionAndRotation target = structureData[i];
 
             float duration = 0.5f;
             float timer = 0f;
@@ -105,10 +105,10 @@ public class BettleAnimation : MonoBehaviour
     {
         // The authored poses are captured once, so breaking a partly scattered beetle again keeps
         // them as the targets.
-        bool captured = structuctData != null && structuctData.Count == bettlePart.Count;
+        bool captured = structureData != null && structureData.Count == bettlePart.Count;
         if (!captured)
         {
-            structuctData = new List<PositionAndRotation>();
+            structureData = new List<PositionAndRotation>();
         }
         for (int i = 0; i < bettlePart.Count; i++)
         {
@@ -122,7 +122,7 @@ public class BettleAnimation : MonoBehaviour
             t.localRotation = Quaternion.LookRotation(UnityEngine.Random.onUnitSphere);
             if (!captured)
             {
-                structuctData.Add(pr);
+                structureData.Add(pr);
             }
         }
         animationIndex = 0;
