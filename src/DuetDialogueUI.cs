@@ -35,11 +35,11 @@ public class DuetDialogueUI : DialogueUIBehaviour
     /// Number of keys that must be held down together to satisfy a play_any_key or play_two_key
     /// prompt; 0 means no such prompt is waiting.
     /// </summary>
-    private int waitingForSimultanousInput;
+    private int waitingForSimultaneousInput;
     /// <summary>
     /// Yarn's continuation for the paused command; it is called once and then cleared.
     /// </summary>
-    private Action onInputRequestComplet;
+    private Action onInputRequestComplete;
     /// <summary>
     /// Lines with no speaker tag keep going to whoever spoke last, starting with P1.
     /// </summary>
@@ -133,9 +133,9 @@ public class DuetDialogueUI : DialogueUIBehaviour
     /// </summary>
     internal void SkipText()
     {
-        onInputRequestComplet?.Invoke();
-        onInputRequestComplet = null;
-        waitingForSimultanousInput = 0;
+        onInputRequestComplete?.Invoke();
+        onInputRequestComplete = null;
+        waitingForSimultaneousInput = 0;
     }
 
     public System.Collections.IEnumerator AnimateTextPrompt(string text, Transform container)
@@ -228,15 +228,15 @@ public class DuetDialogueUI : DialogueUIBehaviour
         var commandStr = command.Text.Trim();
         if (commandStr == "play_any_key")
         {
-            waitingForSimultanousInput = 1;
-            onInputRequestComplet = onComplete;
+            waitingForSimultaneousInput = 1;
+            onInputRequestComplete = onComplete;
             StartCoroutine(ShowPromptAnyKey());
             return Yarn.Dialogue.HandlerExecutionType.PauseExecution;
         }
         else if (commandStr == "play_two_key")
         {
-            waitingForSimultanousInput = 2;
-            onInputRequestComplet = onComplete;
+            waitingForSimultaneousInput = 2;
+            onInputRequestComplete = onComplete;
             StartCoroutine(ShowPromptAnyKey());
             return Yarn.Dialogue.HandlerExecutionType.PauseExecution;
         }
@@ -245,19 +245,19 @@ public class DuetDialogueUI : DialogueUIBehaviour
             // The continuation is kept but nothing here calls it; the scene load replaces this
             // object.
             SceneManager.LoadScene(1);
-            onInputRequestComplet = onComplete;
+            onInputRequestComplete = onComplete;
             return Yarn.Dialogue.HandlerExecutionType.PauseExecution;
         }
         else if(commandStr == "start_menu")
         {
             SceneManager.LoadScene(0);
-            onInputRequestComplet = onComplete;
+            onInputRequestComplete = onComplete;
             return Yarn.Dialogue.HandlerExecutionType.PauseExecution;
         }
         else if (commandStr == "exit_game")
         {
             Application.Quit();
-            onInputRequestComplet = onComplete;
+            onInputRequestComplete = onComplete;
             return Yarn.Dialogue.HandlerExecutionType.PauseExecution;
         }
         else if (commandStr == "advance_bettle")
@@ -297,7 +297,7 @@ public class DuetDialogueUI : DialogueUIBehaviour
 
             // GenericInputs calls SkipText when playback finishes, and that resumes the dialogue.
             inputs.PlayBackSong();
-            onInputRequestComplet = onComplete;
+            onInputRequestComplete = onComplete;
             return Yarn.Dialogue.HandlerExecutionType.PauseExecution;
         }
 
@@ -346,7 +346,7 @@ public class DuetDialogueUI : DialogueUIBehaviour
     {
         // Fires when the number of held keys reaches the count the prompt needs; held keys are
         // counted, so pressing one key after another only works if each is still down.
-        if (keyCount >= waitingForSimultanousInput && waitingForSimultanousInput != 0)
+        if (keyCount >= waitingForSimultaneousInput && waitingForSimultaneousInput != 0)
         {
             StartCoroutine(PlayedAnyKeyCoroutine());
             return;
@@ -357,15 +357,15 @@ public class DuetDialogueUI : DialogueUIBehaviour
     {
         waitingForOptionSelection = false;
         // Cleared at once, so keys played during the hide animation start no second completion.
-        waitingForSimultanousInput = 0;
+        waitingForSimultaneousInput = 0;
         inputs.ClearChoice();
 
         yield return StartCoroutine(uIController.AnimatePromptCoroutine(false));      
         
 
         // Resumes only after the prompt's hide animation has finished.
-        onInputRequestComplet?.Invoke();
-        onInputRequestComplet = null;
+        onInputRequestComplete?.Invoke();
+        onInputRequestComplete = null;
    }
 
     public System.Collections.IEnumerator SelectOptionCoroutine(int index)
