@@ -21,7 +21,7 @@ public class GenericInputs : MonoBehaviour
     /// </summary>
     public class KeyPlayedEvent : UnityEvent<string> { }
     private float timeLastRelease;
-    private float timeBegining;
+    private float timeBeginning;
     public AudioSource backgroundMusic;
 
     public void AddChoice(int index, string choiceKey)
@@ -53,7 +53,7 @@ public class GenericInputs : MonoBehaviour
             module.RegisterKeyPlayedEvent(OnKeyPlayed);
             module.RegisterKeyStartedEvent(OnKeyStarted);
         }
-        timeBegining = Time.time;
+        timeBeginning = Time.time;
     }
 
     private void Update()
@@ -76,9 +76,9 @@ public class GenericInputs : MonoBehaviour
         }
 
         pianoManager.EndNote(keyId);
-        // Times are measured from timeBegining, which OnKeyStarted pushes forward to shorten
+        // Times are measured from timeBeginning, which OnKeyStarted pushes forward to shorten
         // silences.
-        notes.Add(new NoteEvent(Time.time - timeBegining, keyId, true));
+        notes.Add(new NoteEvent(Time.time - timeBeginning, keyId, true));
         if (currentlyPlayingNotes.Contains(keyId))
         {
             currentlyPlayingNotes.Remove(keyId);
@@ -100,13 +100,13 @@ public class GenericInputs : MonoBehaviour
         {
             var interval = currentTime - timeLastRelease;
             // Silences longer than noteShorteningLength are cut down to that length in the
-            // recording; for example, with a 1 s limit, a 4 s gap moves timeBegining forward 3 s.
+            // recording; for example, with a 1 s limit, a 4 s gap moves timeBeginning forward 3 s.
             if (interval > noteShorteningLength)
             {
-                timeBegining += interval - noteShorteningLength;
+                timeBeginning += interval - noteShorteningLength;
             }
         }
-        notes.Add(new NoteEvent(Time.time - timeBegining, keyId, false));
+        notes.Add(new NoteEvent(Time.time - timeBeginning, keyId, false));
         if (!currentlyPlayingNotes.Contains(keyId))
         {
             currentlyPlayingNotes.Add(keyId);
@@ -118,14 +118,14 @@ public class GenericInputs : MonoBehaviour
     public System.Collections.IEnumerator PlayBackCoroutine(List<NoteEvent> notes, float speed = 1f)
     {
         StartCoroutine(pianoManager.FadeOutCoroutine(backgroundMusic, duration: 1, targetVolume: 0.2f));
-        var timeAtTheBeginingOfThePlayback = Time.time;
+        var timeAtTheBeginningOfThePlayback = Time.time;
         float songTime = 0;
         // Starts each event once song time passes its timestamp, handling at most one event per
         // frame.
         while (notes.Count > 0)
         {
             var ev = notes[0];
-            songTime = Time.time - timeAtTheBeginingOfThePlayback;
+            songTime = Time.time - timeAtTheBeginningOfThePlayback;
             songTime *= speed;
             if (ev.time < songTime)
             {
