@@ -28,8 +28,8 @@ public class TextPromptComponents : UIBehaviour, ILayoutElement
         }
     }
 
-    public float minWidth { get { return this.rectTransform.rect.width * 1f; } }
-    public float preferredWidth { get { return this.rectTransform.rect.width * 1f; } }
+    public float minWidth { get { return this.rectTransform.rect.width; } }
+    public float preferredWidth { get { return this.rectTransform.rect.width; } }
     public float flexibleWidth { get { return 1f; } }
 
     public float minHeight { get { return this.computedHeight; } }
@@ -66,12 +66,10 @@ public class TextPromptComponents : UIBehaviour, ILayoutElement
     {
         var duration = 0.1f;
         var timer = 0f;
-        float interpolation = 0;
         timer += Time.deltaTime;
         while (timer < duration)
         {
-            interpolation = timer / duration;
-            this.interpolation = interpolation;
+            this.interpolation = timer / duration;
             float computedHeight = textComponentBack.preferredHeight + padding.top + padding.bottom;
             // Grows the bubble from zero height to the placeholder's height over 0.1 s.
             this.computedHeight = Mathf.Lerp(0, computedHeight, this.interpolation);
@@ -92,12 +90,10 @@ public class TextPromptComponents : UIBehaviour, ILayoutElement
     {
         var duration = 0.5f;
         var timer = 0f;
-        float interpolation = 0;
         timer += Time.deltaTime;
         while (timer < duration)
         {
-            interpolation = timer / duration;
-            this.interpolation = interpolation;
+            this.interpolation = timer / duration;
            
             InterpolateCanvas();
             LayoutRebuilder.MarkLayoutForRebuild(transform.parent as RectTransform);
