@@ -185,17 +185,15 @@ public class DuetDialogueUI : DialogueUIBehaviour
         // option index.
         foreach (var kp in dialogueOptionPool.ForEach(optionsCollection.Options))
         {
-            Yarn.Line passed;
-
-            passed = kp.Key.Line;
-            string text = passed.Text;
+            Yarn.Line optionLine = kp.Key.Line;
+            string text = optionLine.Text;
 
             // Do we have desired text for it?
             
-            if (strings.ContainsKey(passed.ID))
+            if (strings.ContainsKey(optionLine.ID))
             {
                 // Yes! Return that.
-                text = strings[passed.ID];
+                text = strings[optionLine.ID];
             }
 
             string username = "";
