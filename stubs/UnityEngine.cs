@@ -333,7 +333,7 @@ namespace UnityEngine
         /// <summary>Ends the owner's coroutine that was started with this enumerator.</summary>
         internal static void StopRoutine(MonoBehaviour owner, IEnumerator routine)
         {
-            foreach (var running in routines.Where(r => r.owner == owner && r.stack.Last() == routine))
+            foreach (var running in routines.Where(r => r.owner == owner && !r.done && r.stack.Last() == routine))
             {
                 running.done = true;
             }
